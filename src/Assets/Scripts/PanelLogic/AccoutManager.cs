@@ -52,10 +52,10 @@ public class AccoutManager : MonoBehaviour
             if (fileInfo.Exists)
             {
                 Debug.Log("exists....");
-                iniFile = Configuration.LoadFromBinaryFile(CONFIG_PATH);
+                iniFile = IniFileHandler.GetIniFile();
             }
             else
-                iniFile = new Configuration();
+                iniFile = IniFileHandler.GetIniFile();
 
             gbMacAddr = SystemInfo.deviceUniqueIdentifier;
             Debug.Log("Addr:" + gbMacAddr);

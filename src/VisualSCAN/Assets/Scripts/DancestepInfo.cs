@@ -345,7 +345,7 @@ public class DancestepInfo : MonoBehaviour
                 text.text = "z:" + min.ToString("0.00") + "-" + max.ToString("0.00");
                 break;
         }
-        string[] _selectedSphere = SelectionText.text.Split(new string[] { "\r\n" }, System.StringSplitOptions.None);
+        string[] _selectedSphere = ElrilorPlayer.sphereList.Where(go => go.GetComponent<Toggle>().isOn).Select(go => "Sphere" + go.name).ToArray();
         if (graphType != GRAPH_TYPE.MIN_DIST)
         {//目前複數被選取 
             foreach (var sp in _selectedSphere)
@@ -363,7 +363,7 @@ public class DancestepInfo : MonoBehaviour
                                 DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
                                 (int)((vxy[qn, fr - 1] - min) / (max - min) * height),
                                 (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
-                                (int)(vxy[qn, fr] / (max - min) * height), colors, color);
+                                (int)((vxy[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VZ:
                                 DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
