@@ -1,0 +1,69 @@
+using System.IO;
+using System.Net.Sockets;
+using System.Text;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// J1 Start, J2 Receive a formation, J18 Quit
+public class StartTests
+{
+    [Fact]
+    public void StartListensAndShowsLoginWithoutLicence()
+    {
+        var player = Host.Player;
+        using var client = new TcpClient("127.0.0.1", 1702);
+        Assert.True(client.Connected);
+        var login = GameObject.Find("Account").GetComponent<AccoutManager>().LoginPanel;
+        Assert.True(login.activeSelf);
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, Host.Find<Text>("MacAddrText").text);
+        Assert.Equal(SystemInfo.deviceUniqueIdentifier, GUIUtility.systemCopyBuffer);
+    }
+
+    [Fact]
+    public void FormationSentOverTcpLoadsAndPlays()
+    {
+        Host.Load(Host.Formation(60, (qn, fr) => new Vector3(qn, 0, 1)));
+        Assert.Equal(3, GameObject.Find("Drones").transform.childCount);
+        Assert.Equal("3[0]", Host.Find<Text>("TotalText").text);
+        Assert.Equal("stop", Host.Find<Image>("PlayButton").sprite.name);
+        Host.Send(Host.Frame("MainToastShow", "called by name"));
+        Host.StepUntil(() => Host.Player.MainToast.text == "called by name");
+    }
+
+    [Fact]
+    public void BrokenJsonLoadsNothingAndTheProgramGoesOn()
+    {
+        Host.Load(Host.Formation(10, (qn, fr) => new Vector3(qn, 0, 1)));
+        var loaded = ElrilorPlayer.dancestep;
+        Host.Send(Host.Frame("LoadDancestep", "{\"x\": [[1,"));
+        Host.Send(Host.Frame("MainToastShow", "after broken"));
+        Host.StepUntil(() => Host.Player.MainToast.text == "after broken");
+        Assert.Same(loaded, ElrilorPlayer.dancestep);
+        Assert.True(ElrilorPlayer.load);
+    }
+
+    [Fact]
+    public void FramingSkipsBytesBeforeStartAndJoinsSplitReads()
+    {
+        var frame = Host.Frame("MainToastShow", "split message");
+        Host.Send(new byte[] { 0x00, 0x41, 0x7B }, frame[..3], frame[3..20], frame[20..]);
+        Host.StepUntil(() => Host.Player.MainToast.text == "split message");
+    }
+
+    [Fact]
+    public void EscapeEndsTheProcess()
+    {
+        var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "Elrilor.Example.dll"))
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+        };
+        start.Environment["XDG_DATA_HOME"] = Path.GetDirectoryName(Application.persistentDataPath);
+        using var process = System.Diagnostics.Process.Start(start);
+        while (process.StandardOutput.ReadLine() is string line && line != "Message begin decode") { }
+        process.StandardInput.Write('\u001b');
+        process.StandardInput.Flush();
+        Assert.True(process.WaitForExit(10000));
+    }
+}
