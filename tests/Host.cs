@@ -52,6 +52,13 @@ public static class Host
         Assert.True(done());
     }
 
+    public static void Press(KeyCode key)
+    {
+        Input.SetKey(key, true);
+        Step();
+        Input.SetKey(key, false);
+    }
+
     public static T Find<T>(string path) => GameObject.Find(path).GetComponent<T>();
     public static void Click(string button) => Find<UnityEngine.UI.Button>(button).onClick.Invoke();
 
@@ -88,12 +95,13 @@ public static class Host
         return d;
     }
 
-    // Sends the formation over TCP and steps until it has loaded (it then plays).
+    // Sends the formation over TCP and steps until it has loaded and its first frame is shown (it then plays).
     public static void Load(Dancestep formation)
     {
         var old = ElrilorPlayer.dancestep;
         Send(Frame("LoadDancestep", JsonConvert.SerializeObject(formation)));
         StepUntil(() => ElrilorPlayer.dancestep != old && ElrilorPlayer.load && !Player.MainSliderPanel.activeSelf);
+        Step();
     }
 
     public static void Pause()

@@ -90,17 +90,17 @@ public class PlaybackTests
         Host.Load(Host.Formation(3, (qn, fr) => new Vector3(qn == 2 ? 5 : qn * 0.3f, 0.5f, 2)));
         Host.Pause();
         var input = Host.Player.CollisionDistInputField;
+        bool Shows(int qn) => Host.Sphere(qn).Find("Cylinder").gameObject.activeSelf;
+        input.text = "20";
+        input.onEndEdit.Invoke(input.text);
+        Assert.False(Shows(0) || Shows(1));
+
         input.text = "40";
         input.onEndEdit.Invoke(input.text);
         Host.Step();
-        bool Shows(int qn) => Host.Sphere(qn).Find("Cylinder").gameObject.activeSelf;
         Assert.True(Shows(0) && Shows(1));
         Assert.False(Shows(2));
         Assert.Equal("Max Height 200 MinDist 30", Host.Find<Text>("MinDistText").text);
         Assert.Equal("Horizontal 500\nPortrail 0", Host.Find<Text>("RangeStatusText").text);
-
-        input.text = "20";
-        input.onEndEdit.Invoke(input.text);
-        Assert.False(Shows(0) || Shows(1));
     }
 }
