@@ -10,7 +10,7 @@ public class SceneryTests
     [Fact]
     public void DialogYesAndCancelSetResultCallTheirEventAndClose()
     {
-        var template = GameObject.Find("Canvas").transform.Find("Dialog").gameObject;
+        var template = Host.Find<Transform>("Canvas").Find("Dialog").gameObject;
         foreach (bool yes in new[] { true, false })
         {
             var dialog = Object.Instantiate(template).GetComponent<DialogManager>();
@@ -37,6 +37,7 @@ public class SceneryTests
         using (var file = File.Create(png))
             new StbImageWriteSharp.ImageWriter().WritePng(new byte[3 * 2 * 4], 3, 2, StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, file);
         File.WriteAllText(Path.Combine(dir, "notes.png"), "not an image");
+        Assert.Same(Host.Find<IMG2Sprite>("Tools"), IMG2Sprite.instance);
         var sprite = IMG2Sprite.instance.LoadNewSprite(png);
         Assert.Equal(new Rect(0, 0, 3, 2), sprite.rect);
         Assert.Null(IMG2Sprite.instance.LoadNewSprite(Path.Combine(dir, "missing.png")));

@@ -11,7 +11,7 @@ public class StartTests
     [Fact]
     public void StartListensAndShowsLoginWithoutLicence()
     {
-        var player = Host.Player;
+        Assert.NotNull(Host.Player);
         using var client = new TcpClient("127.0.0.1", 1702);
         Assert.True(client.Connected);
         var login = GameObject.Find("Account").GetComponent<AccoutManager>().LoginPanel;
@@ -59,7 +59,7 @@ public class StartTests
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.Environment["XDG_DATA_HOME"] = Path.GetDirectoryName(Application.persistentDataPath);
+        start.Environment["XDG_DATA_HOME"] = Directory.CreateTempSubdirectory().FullName;
         using var process = System.Diagnostics.Process.Start(start);
         while (process.StandardOutput.ReadLine() is string line && line != "Message begin decode") { }
         process.StandardInput.Write('\u001b');

@@ -29,18 +29,19 @@ namespace UnityEngine
         internal static IEnumerable<GameObject> SceneObjects(bool includeInactive) =>
             roots.ToList().Where(r => !r.prefab).SelectMany(r => r.Walk(includeInactive));
 
-        static void Send(Component c, string message, params object[] args)
+        // Calls a message method (Awake, Update, ...) the component's class or a base class declares.
+        static void Send(Component c, string message)
         {
             var type = c.GetType();
             if (!messages.TryGetValue((type, message), out var m))
             {
                 for (var t = type; m == null && t != null; t = t.BaseType)
-                    m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, args.Select(a => a.GetType()).ToArray(), null);
+                    m = t.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
                 messages[(type, message)] = m;
             }
             try
             {
-                m?.Invoke(c, args);
+                m?.Invoke(c, null);
             }
             catch (TargetInvocationException e)
             {
@@ -140,7 +141,9 @@ namespace UnityEngine
 
         static void DispatchPointer()
         {
-            foreach (var c in SceneObjects(false).Where(g => g.transform is RectTransform).SelectMany(g => g.components).ToList())
+            var handlers = SceneObjects(false).Where(g => g.transform is RectTransform).SelectMany(g => g.components)
+                .Where(c => c is IPointerEnterHandler || c is IPointerExitHandler).ToList();
+            foreach (var c in handlers)
             {
                 bool inside = ((RectTransform)c.transform).Contains(Input.mousePosition);
                 if (inside && hovered.Add(c) && c is IPointerEnterHandler enter)
