@@ -5,7 +5,7 @@
     python3 stubs/send.py PlayHandler                     # a call without a parameter
     python3 stubs/send.py MainToastShow "Hello"           # other params are sent as given
 """
-import json, os, socket, struct, sys
+import json, socket, struct, sys
 
 
 def frame(func, param):
@@ -20,7 +20,7 @@ def main():
     if func == "LoadDancestep":
         with open(param, encoding="utf-8") as f:
             param = f.read()
-    with socket.create_connection((os.environ.get("ELRILOR_HOST", "127.0.0.1"), 1702)) as s:
+    with socket.create_connection(("127.0.0.1", 1702)) as s:
         s.sendall(frame(func, param))
 
 

@@ -363,7 +363,7 @@ public class DancestepInfo : MonoBehaviour
                                 DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
                                 (int)((vxy[qn, fr - 1] - min) / (max - min) * height),
                                 (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
-                                (int)((vxy[qn, fr] - min) / (max - min) * height), colors, color);
+                                (int)(vxy[qn, fr] / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VZ:
                                 DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
