@@ -54,9 +54,8 @@ namespace UnityEngine
 
     public class Material : Object
     {
-        public Shader shader;
         public Color color = Color.white;
-        public Material(Shader shader) { this.shader = shader; }
+        public Material(Shader shader) { }
         public bool SetPass(int pass) => true;
     }
 
