@@ -178,6 +178,7 @@ public static class ElrilorScene
         cameraHandler.camera = camera;
         cameraHandler.MoveButton = moveButton;
         cameraHandler.SystemSetupPanel = setupPanel.gameObject;
+        cameraHandler.rotateSpeed = 1f;
 
         // Position list
         var scrollPanel = Ui("ScrollPanel", canvas, 1770, 590, 300, 800).transform;

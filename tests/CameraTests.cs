@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -73,6 +74,21 @@ public class CameraTests
         Host.Step();
         Assert.NotEqual(0f, Camera.eulerAngles.y);
         Assert.Equal(distance, Vector3.Distance(Camera.position, centre), 3);
+    }
+
+    [Fact]
+    public void KeypadTurnsAboutTheCentreByTheFrameTime()
+    {
+        LoadStill();
+        var centre = new Vector3(2, 2, 1);
+        var before = Camera.position;
+        Thread.Sleep(50);
+        Input.SetKey(KeyCode.Keypad4, true);
+        Host.Step();
+        Input.SetKey(KeyCode.Keypad4, false);
+        float degrees = Vector3.Distance(before, Camera.position) / Vector3.Distance(before, centre) * 180 / System.MathF.PI;
+        float expected = Host.Find<CameraHandler>("CameraHandler").rotateSpeed * Time.deltaTime;
+        Assert.InRange(degrees, expected * 0.9f, expected * 1.1f);
     }
 
     [Fact]

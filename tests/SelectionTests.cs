@@ -92,8 +92,12 @@ public class SelectionTests
         Assert.Contains(Color.magenta, column);
         Assert.DoesNotContain(Color.cyan, column);
 
+        var sprite = graph.image.sprite;
         graph.MinDistToggle.isOn = true;
         Assert.Equal("MinDist 1.000~1.000", graph.text.text);
+        Host.Step();
+        Assert.False(sprite || texture);
+        Assert.True(graph.image.sprite && graph.image.sprite.texture);
         graph.VxToggle.isOn = graph.MinDistToggle.isOn = false;
         ElrilorPlayer.sphereList[1].GetComponent<Toggle>().isOn = false;
         Host.Click("GraphInfoButton");

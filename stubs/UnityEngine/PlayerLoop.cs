@@ -137,6 +137,8 @@ namespace UnityEngine
                 c.gameObject.components.Remove(c);
                 c.destroyed = true;
             }
+            else
+                o.destroyed = true;
         }
 
         static void DispatchPointer()

@@ -53,11 +53,6 @@ public class CameraHandler : MonoBehaviour
     // Update is called once per frame
     private void Update()
     {
-
-    }
-
-    private void FixedUpdate()
-    {
         gMaxX = ElrilorPlayer.gMaxX;
         gMinX = ElrilorPlayer.gMinX;
         gMaxY = ElrilorPlayer.gMaxY;
@@ -206,14 +201,14 @@ public class CameraHandler : MonoBehaviour
         if (Input.GetKey(KeyCode.Keypad8) || Input.GetKey(KeyCode.UpArrow) && Input.GetKey(KeyCode.LeftControl))
         {
             Vector3 point = new Vector3((gMaxX + gMinX) / 2, (gMaxZ + gMinZ) / 2, (gMaxY + gMinY) / 2);
-            camera.transform.RotateAround(point, Vector3.left, rotateSpeed * Time.time);
+            camera.transform.RotateAround(point, Vector3.left, rotateSpeed * Time.deltaTime);
             camera.transform.LookAt(point);
 
         }
         if (Input.GetKey(KeyCode.Keypad2) || Input.GetKey(KeyCode.DownArrow) && Input.GetKey(KeyCode.LeftControl))
         {
             Vector3 point = new Vector3((gMaxX + gMinX) / 2, (gMaxZ + gMinZ) / 2, (gMaxY + gMinY) / 2);
-            camera.transform.RotateAround(point, Vector3.right, rotateSpeed * Time.time);
+            camera.transform.RotateAround(point, Vector3.right, rotateSpeed * Time.deltaTime);
             camera.transform.LookAt(point);
 
         }
@@ -221,14 +216,14 @@ public class CameraHandler : MonoBehaviour
         if (Input.GetKey(KeyCode.Keypad4) || Input.GetKey(KeyCode.LeftArrow) && Input.GetKey(KeyCode.LeftControl))
         {
             Vector3 point = new Vector3((gMaxX + gMinX) / 2, (gMaxZ + gMinZ) / 2, (gMaxY + gMinY) / 2);
-            camera.transform.RotateAround(point, Vector3.up, rotateSpeed * Time.time);
+            camera.transform.RotateAround(point, Vector3.up, rotateSpeed * Time.deltaTime);
             camera.transform.LookAt(point);
 
         }
         if (Input.GetKey(KeyCode.Keypad6) || Input.GetKey(KeyCode.RightArrow) && Input.GetKey(KeyCode.LeftControl))
         {
             Vector3 point = new Vector3((gMaxX + gMinX) / 2, (gMaxZ + gMinZ) / 2, (gMaxY + gMinY) / 2);
-            camera.transform.RotateAround(point, Vector3.down, rotateSpeed * Time.time);
+            camera.transform.RotateAround(point, Vector3.down, rotateSpeed * Time.deltaTime);
             camera.transform.LookAt(point);
 
         }

@@ -175,6 +175,8 @@ public class DancestepInfo : MonoBehaviour
     {
         //顯示資料訊息
         InfoText.text = LanguageManager.Instance.SetfabsText("Totals") + ElrilorPlayer.totals + LanguageManager.Instance.SetfabsText("Frames") + ElrilorPlayer.points;
+        if (texture != null) Destroy(texture);
+        if (sprite != null) Destroy(sprite);
         texture = new Texture2D(width, height);
         Color[] colors = Enumerable.Repeat(Color.white, height * width).ToArray();
         sprite = Sprite.Create(texture, new Rect(0, 0, width, height), new Vector2(0.5f, 0.5f), 100);
