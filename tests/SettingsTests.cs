@@ -52,7 +52,7 @@ public class SettingsTests
         dropdown.value = 2;
         Assert.Equal("系統設定", label.text);
         LanguageManager.Instance.GetLanguageContent((Language)9);
-        Assert.Equal("最大高度 ", LanguageManager.Instance.SetfabsText("Max Height"));
+        Assert.Equal("最大高度 ", LanguageManager.Instance.GetText("Max Height"));
 
         dropdown.value = 0;
         Host.Step();

@@ -241,26 +241,26 @@ public class ElrilorPlayer : MonoBehaviour
         }
 
         fps = fps * 0.95f + (1.0f / Time.deltaTime) * 0.05f;
-        TimeText.text = LanguageManager.Instance.SetfabsText("fps") + (int)dancestepFps + "  "
+        TimeText.text = LanguageManager.Instance.GetText("fps") + (int)dancestepFps + "  "
                         + string.Format("{0:D2}:{1:D2}", (frame + 1) / 1800, ((frame + 1) / 30) % 60);
         TotalTimeText.text = string.Format("{0:D2}:{1:D2}", points / 1800, (points / 30) % 60);
 
         mindist = DancestepInfo.MinDistance();
         if (load)
         {
-            minDistText.text = LanguageManager.Instance.SetfabsText("Max Height") + (MaxArray(dancestep.z) * 100).ToString("0")
-                                + " " + LanguageManager.Instance.SetfabsText("MinDist") + (mindist[frame] * 100).ToString("0");
+            minDistText.text = LanguageManager.Instance.GetText("Max Height") + (MaxArray(dancestep.z) * 100).ToString("0")
+                                + " " + LanguageManager.Instance.GetText("MinDist") + (mindist[frame] * 100).ToString("0");
 
-            statusText.text = LanguageManager.Instance.SetfabsText("Horizontal") + " " + (MaxArray(dancestep.x) * 100 - MinArray(dancestep.x) * 100).ToString("0")
-                                + "\n" + LanguageManager.Instance.SetfabsText("Portrail") + " " +(MaxArray(dancestep.y) * 100 - MinArray(dancestep.y) * 100).ToString("0");
+            statusText.text = LanguageManager.Instance.GetText("Horizontal") + " " + (MaxArray(dancestep.x) * 100 - MinArray(dancestep.x) * 100).ToString("0")
+                                + "\n" + LanguageManager.Instance.GetText("Portrail") + " " +(MaxArray(dancestep.y) * 100 - MinArray(dancestep.y) * 100).ToString("0");
         }
         else
         {
-            minDistText.text = LanguageManager.Instance.SetfabsText("Max Height") + 0
-                                + " " + LanguageManager.Instance.SetfabsText("MinDist") + 0;
+            minDistText.text = LanguageManager.Instance.GetText("Max Height") + 0
+                                + " " + LanguageManager.Instance.GetText("MinDist") + 0;
 
-            statusText.text = LanguageManager.Instance.SetfabsText("Horizontal") + " " + 0
-                                + "\n" + LanguageManager.Instance.SetfabsText("Portrail") + " " + 0;
+            statusText.text = LanguageManager.Instance.GetText("Horizontal") + " " + 0
+                                + "\n" + LanguageManager.Instance.GetText("Portrail") + " " + 0;
         }
         if (start && load)
         {
@@ -564,7 +564,7 @@ public class ElrilorPlayer : MonoBehaviour
         {
             UnityEngine.Debug.Log("DeserializeObject");
             dancestep = Newtonsoft.Json.JsonConvert.DeserializeObject<Dancestep>(json);
-            StartCoroutine(LoadDancesteBase());
+            StartCoroutine(LoadDancestepBase());
         }
         catch (System.Exception e)
         {
@@ -577,12 +577,12 @@ public class ElrilorPlayer : MonoBehaviour
     }
     public void LoadFile(string path)
     {
-        StartCoroutine(LoadDancesteBase());
+        StartCoroutine(LoadDancestepBase());
     }
 
-    public IEnumerator LoadDancesteBase()
+    public IEnumerator LoadDancestepBase()
     {
-        UnityEngine.Debug.Log("LoadDancesteBase");
+        UnityEngine.Debug.Log("LoadDancestepBase");
         MainSliderPanel.SetActive(true);
         yield return null;
 

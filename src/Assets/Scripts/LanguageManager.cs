@@ -24,7 +24,7 @@ public class LanguageManager : MonoBehaviour {
     /// <summary>
     /// 切换语言按钮事件
     /// </summary>
-    public event ChangeLanguage ChangeLangeuageEvent;
+    public event ChangeLanguage ChangeLanguageEvent;
 
     /// <summary>
     /// 单例
@@ -96,13 +96,13 @@ public class LanguageManager : MonoBehaviour {
         }
 
         //通知所有订阅这个事件的函数
-        if (ChangeLangeuageEvent != null) {
-            ChangeLangeuageEvent();
+        if (ChangeLanguageEvent != null) {
+            ChangeLanguageEvent();
         }
     }
 
-    //设置文本内容
-    public string SetfabsText(string target) {
+    //获取文本内容
+    public string GetText(string target) {
         string value;
 
         if (dict.TryGetValue(target, out value)) {

@@ -16,7 +16,7 @@ public class SetTextByLanguageType : MonoBehaviour {
             Debug.Log(text);
             GetLanguageText();
             //订阅事件
-            LanguageManager.Instance.ChangeLangeuageEvent += GetLanguageText;
+            LanguageManager.Instance.ChangeLanguageEvent += GetLanguageText;
         }
     }
 

@@ -174,7 +174,7 @@ public class DancestepInfo : MonoBehaviour
     IEnumerator DrawGraph(GRAPH_TYPE graphType)
     {
         //顯示資料訊息
-        InfoText.text = LanguageManager.Instance.SetfabsText("Totals") + ElrilorPlayer.totals + LanguageManager.Instance.SetfabsText("Frames") + ElrilorPlayer.points;
+        InfoText.text = LanguageManager.Instance.GetText("Totals") + ElrilorPlayer.totals + LanguageManager.Instance.GetText("Frames") + ElrilorPlayer.points;
         if (texture != null) Destroy(texture);
         if (sprite != null) Destroy(sprite);
         texture = new Texture2D(width, height);
@@ -218,7 +218,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(vxy);
                 min = ElrilorPlayer.MinArray(vxy);
-                text.text = LanguageManager.Instance.SetfabsText("Vxy") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Vxy") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.VX:
                 System.DateTime startTimeVX = System.DateTime.Now;
@@ -236,7 +236,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(vx);
                 min = ElrilorPlayer.MinArray(vx);
-                text.text = LanguageManager.Instance.SetfabsText("Vx") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Vx") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.VY:
                 System.DateTime startTimeVY = System.DateTime.Now;
@@ -254,7 +254,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(vy);
                 min = ElrilorPlayer.MinArray(vy);
-                text.text = LanguageManager.Instance.SetfabsText("Vy") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Vy") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.AX:
                 System.DateTime startTimeAX = System.DateTime.Now;
@@ -273,7 +273,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(ax);
                 min = ElrilorPlayer.MinArray(ax);
-                text.text = LanguageManager.Instance.SetfabsText("Ax") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Ax") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.AY:
                 System.DateTime startTimeAY = System.DateTime.Now;
@@ -290,7 +290,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(ay);
                 min = ElrilorPlayer.MinArray(ay);
-                text.text = LanguageManager.Instance.SetfabsText("Ay") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Ay") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.AZ:
                 System.DateTime startTimeAZ = System.DateTime.Now;
@@ -307,7 +307,7 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(az);
                 min = ElrilorPlayer.MinArray(az);
-                text.text = LanguageManager.Instance.SetfabsText("Az") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Az") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.VZ:
                 System.DateTime startTime1 = System.DateTime.Now;
@@ -323,13 +323,13 @@ public class DancestepInfo : MonoBehaviour
 
                 max = ElrilorPlayer.MaxArray(vz);
                 min = ElrilorPlayer.MinArray(vz);
-                text.text = LanguageManager.Instance.SetfabsText("Vz") + min.ToString("0.00") + "~" + max.ToString("0.00");
+                text.text = LanguageManager.Instance.GetText("Vz") + min.ToString("0.00") + "~" + max.ToString("0.00");
                 break;
             case GRAPH_TYPE.MIN_DIST:
                 mindist = MinDistance();
                 max = Mathf.Max(mindist);
                 min = Mathf.Min(mindist);
-                text.text = LanguageManager.Instance.SetfabsText("MinDist") + min.ToString("0.000") + "~" + max.ToString("0.000");
+                text.text = LanguageManager.Instance.GetText("MinDist") + min.ToString("0.000") + "~" + max.ToString("0.000");
                 break;
             case GRAPH_TYPE.POSX:
                 max = ElrilorPlayer.MaxArray(ElrilorPlayer.dancestep.x);
