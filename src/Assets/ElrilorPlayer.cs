@@ -492,7 +492,7 @@ public class ElrilorPlayer : MonoBehaviour
             if (dancestep.ctr[qn, frame] / 16 > 0 && !flipBusy[qn])
             {
                 UnityEngine.Debug.Log(qn + "," + dancestep.ctr[qn, frame]);
-                StartCoroutine(ElrilorFlip(qn, (int)dancestep.ctr[qn, frame] / 16, sphereList[qn].transform));
+                StartCoroutine(ElrilorFlip(qn, dancestep.ctr[qn, frame] / 16, sphereList[qn].transform));
             }
             Vector3 pos = new Vector3(dancestep.x[qn, frame], dancestep.z[qn, frame], dancestep.y[qn, frame]);
             if (camera.transform.eulerAngles.x == 90)
@@ -553,7 +553,7 @@ public class ElrilorPlayer : MonoBehaviour
         else
         {
             start = true;
-            timeStart = Time.realtimeSinceStartup-(float)frame/(float)dancestepFps;
+            timeStart = Time.realtimeSinceStartup - frame / dancestepFps;
             buttonPlay.image.sprite = Resources.Load<Sprite>("UI/stop");
         }
     }
@@ -693,7 +693,7 @@ public class ElrilorPlayer : MonoBehaviour
         {
             dancestepFps = 120;
         }
-        timeStart = Time.realtimeSinceStartup - (float)frame / (float)dancestepFps;
+        timeStart = Time.realtimeSinceStartup - frame / dancestepFps;
     }
 
     public void SlowHandler()
@@ -703,7 +703,7 @@ public class ElrilorPlayer : MonoBehaviour
         {
             dancestepFps = 15;
         }
-        timeStart = Time.realtimeSinceStartup - (float)frame / (float)dancestepFps;
+        timeStart = Time.realtimeSinceStartup - frame / dancestepFps;
     }
 
     public static float MaxArray(float[,] x)
@@ -763,7 +763,7 @@ public class ElrilorPlayer : MonoBehaviour
         {
             for (int j = 0; j < result.width; ++j)
             {
-                Color newColor = source.GetPixelBilinear((float)j / (float)result.width, (float)i / (float)result.height);
+                Color newColor = source.GetPixelBilinear(j / (float)result.width, i / (float)result.height);
                 result.SetPixel(j, i, newColor);
             }
         }

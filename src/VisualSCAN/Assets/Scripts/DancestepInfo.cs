@@ -47,8 +47,8 @@ public class DancestepInfo : MonoBehaviour
     private int width;
     void Start()
     {
-        height = (int)((Image)image).rectTransform.rect.height;
-        width = (int)((Image)image).rectTransform.rect.width * 5;
+        height = (int)image.rectTransform.rect.height;
+        width = (int)image.rectTransform.rect.width * 5;
         GraphPanel.SetActive(false);
         InfoButton.onClick.AddListener(() =>
         {
@@ -362,63 +362,63 @@ public class DancestepInfo : MonoBehaviour
                         switch (graphType)
                         {
                             case GRAPH_TYPE.VXY:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((vxy[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)(vxy[qn, fr] / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VZ:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((vz[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((vz[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.POSX:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.x[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.x[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.POSY:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.y[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.y[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.POSZ:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.z[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((ElrilorPlayer.dancestep.z[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VX:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((vx[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((vx[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VY:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((vy[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((vy[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.AX:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((ax[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((ax[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.AY:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((ay[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((ay[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.AZ:
-                                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((az[qn, fr - 1] - min) / (max - min) * height),
-                                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                                (int)(fr / (float)ElrilorPlayer.points * width),
                                 (int)((az[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             default:
@@ -437,9 +437,9 @@ public class DancestepInfo : MonoBehaviour
                     color = Color.red;
                 else
                     color = Color.green;
-                DrawLine((int)((float)(fr - 1) / (float)(ElrilorPlayer.points) * (float)width),
+                DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                 (int)((mindist[fr - 1] - min) / (max - min) * height),
-                (int)((float)(fr) / (float)(ElrilorPlayer.points) * (float)width),
+                (int)(fr / (float)ElrilorPlayer.points * width),
                 (int)((mindist[fr] - min) / (max - min) * height), colors, color);
             });
         }
