@@ -126,7 +126,6 @@ public class ElrilorPlayer : MonoBehaviour
         stageInitPos = stage.transform.position;
 
         camera.clearFlags = CameraClearFlags.Skybox;
-        var nowAngle = transform.eulerAngles;
         cameraPos = transform.position;
 
         text = GameObject.FindGameObjectWithTag("MainText").GetComponent<Text>();
@@ -285,8 +284,6 @@ public class ElrilorPlayer : MonoBehaviour
         if (Input.GetMouseButtonDown(0) && load && !Input.GetKey(KeyCode.LeftAlt) && !Input.GetKey(KeyCode.RightAlt)
             && (Input.GetKey(KeyCode.LeftControl) || Input.GetKey(KeyCode.RightControl)))
         {
-            Vector3 start = camera.WorldToScreenPoint(leftBottomPos);
-            Vector3 end = camera.WorldToScreenPoint(rightTopPos);
             mouseStart = Input.mousePosition;
 
             if (MouseAreaHandler.mouseAreaValid && !CameraHandler.move && Input.touchCount<2)
@@ -667,7 +664,6 @@ public class ElrilorPlayer : MonoBehaviour
 
         camera.transform.position = v;
         transform.rotation = Quaternion.Euler(0, 0, 0);
-        var rotate = transform.eulerAngles;
         cameraPos = camera.transform.position;
         //カメラのステータスを初期化
 
@@ -781,7 +777,6 @@ public class ElrilorPlayer : MonoBehaviour
 
     public void Collision()
     {
-        float[] mindist = new float[points];
         float dist;
         bool[] isCollision=new bool[totals];
         collisionDist = float.Parse(CollisionDistInputField.text) / 100;
@@ -792,7 +787,6 @@ public class ElrilorPlayer : MonoBehaviour
                 Vector3 posi = new Vector3(dancestep.x[i, frame], dancestep.z[i, frame], dancestep.y[i, frame]);
                 Vector3 posj = new Vector3(dancestep.x[j, frame], dancestep.z[j, frame], dancestep.y[j, frame]);
                 dist = Vector3.Distance(posi, posj);
-                mindist[frame] = Vector3.Distance(posi, posj);
                 if (dist <= collisionDist)
                 {
                     isCollision[i]= true;

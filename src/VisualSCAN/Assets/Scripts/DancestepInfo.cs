@@ -456,7 +456,6 @@ public class DancestepInfo : MonoBehaviour
     public static float[] MinDistance()
     {
         float[] mindist = new float[ElrilorPlayer.points];
-        System.DateTime startTime = System.DateTime.Now;
         Parallel.For(0, ElrilorPlayer.points, fr =>
         {
             float minDis = float.MaxValue;
@@ -473,7 +472,6 @@ public class DancestepInfo : MonoBehaviour
             }
             mindist[fr] = minDis;
         });
-        double elapse = (System.DateTime.Now - startTime).TotalSeconds;
         return mindist;
     }
     private Color[] graphColors = new Color[] { Color.cyan, Color.magenta,
