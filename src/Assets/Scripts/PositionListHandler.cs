@@ -43,8 +43,8 @@ public class PositionListHandler : MonoBehaviour {
             //初始事件
             BtnArr = PosScrollList.transform.GetComponentsInChildren<Button>(true);
             for (int i = 0; i < BtnArr.Length; i++) {
-                Transform TARGET = BtnArr[i].transform;
-                BtnArr[i].onClick.AddListener(() => { HandlerNotification(TARGET); });
+                Transform target = BtnArr[i].transform;
+                BtnArr[i].onClick.AddListener(() => { HandlerNotification(target); });
             }
         }
     }
@@ -63,7 +63,7 @@ public class PositionListHandler : MonoBehaviour {
                 if (ElrilorPlayer.sphereList[i].GetComponent<Toggle>().isOn) {
                     GameObject.Find(trans.name + "/Text").GetComponent<TMP_Text>().text = "<color=red>" + i.ToString("0").PadLeft(3, spaceCode) + spaceCode.ToString() + x_str.PadLeft(5, spaceCode) + spaceCode.ToString() + y_str.PadLeft(5, spaceCode) + spaceCode.ToString() + z_str.PadLeft(5, spaceCode) + "</color>";
                 } else {
-                    GameObject.Find(trans.name + "/Text").GetComponent<TMP_Text>().text = i.ToString("0").PadLeft(3, spaceCode) + spaceCode.ToString() + x_str.PadLeft(5, spaceCode) + spaceCode.ToString() + y_str.PadLeft(5, spaceCode) + spaceCode.ToString() + z_str.PadLeft(5, spaceCode); ;
+                    GameObject.Find(trans.name + "/Text").GetComponent<TMP_Text>().text = i.ToString("0").PadLeft(3, spaceCode) + spaceCode.ToString() + x_str.PadLeft(5, spaceCode) + spaceCode.ToString() + y_str.PadLeft(5, spaceCode) + spaceCode.ToString() + z_str.PadLeft(5, spaceCode);
                 }
                 i++;
             }
