@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J9 Move the camera, J10 Grid
+// Move the camera, grid
 public class CameraTests
 {
     static Transform Camera => Host.Player.camera.transform;

@@ -8,7 +8,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J14 Licence: the check stays in force; the licence server here answers as the stand-in does (0 days).
+// Licence: the check stays in force; the licence server here answers as the stand-in does (0 days).
 public class LicenceTests
 {
     static AccoutManager Account => Host.Find<AccoutManager>("Account");

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J3 Play back, J4 Show each drone, J5 Check distances
+// Play back, show each drone, check distances
 public class PlaybackTests
 {
     static Vector3 At(int qn, int fr) => new Vector3(qn * 2 + fr * 0.1f, qn * 0.5f, 1 + qn + fr * 0.05f);

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J15 Dialog, J16 Image to sprite, J17 Scenery
+// Dialog, image to sprite, scenery
 public class SceneryTests
 {
     [Fact]

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J6 Select drones, J7 Position list, J8 Graphs
+// Select drones, position list, graphs
 public class SelectionTests
 {
     static bool Selected(int qn) => ElrilorPlayer.sphereList[qn].GetComponent<Toggle>().isOn;

@@ -2,7 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J11 Settings, J12 Language, J13 Menu panels
+// Settings, language, menu panels
 public class SettingsTests
 {
     static SystemSetupHandler Setup => Host.Find<SystemSetupHandler>("SystemSetup");

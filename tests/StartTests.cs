@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// J1 Start, J2 Receive a formation, J18 Quit
+// Start, receive a formation, quit
 public class StartTests
 {
     [Fact]
