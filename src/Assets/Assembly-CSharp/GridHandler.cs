@@ -5,7 +5,7 @@ public class GridHandler : MonoBehaviour
 {
     public Shader shader; //used for drawing lines onscreen (GL)
     private Material material;
-    private GameObject gameObject;
+    private GameObject gridObject;
     public Camera camera;
     public Toggle GridToggle;
 
@@ -16,7 +16,7 @@ public class GridHandler : MonoBehaviour
     private void Start()
     {
         material = new Material(shader);
-        gameObject = new GameObject("Grid");
+        gridObject = new GameObject("Grid");
     }
 
     private void OnPostRender()
@@ -25,11 +25,11 @@ public class GridHandler : MonoBehaviour
         {
             if (camera.transform.eulerAngles.x == 0 && camera.transform.eulerAngles.y == 0 && camera.transform.eulerAngles.z == 0)
             {
-                gameObject.transform.eulerAngles = new Vector3(90, 0, 0);
+                gridObject.transform.eulerAngles = new Vector3(90, 0, 0);
             }
             else
             {
-                gameObject.transform.eulerAngles = new Vector3(0, 0, 0);
+                gridObject.transform.eulerAngles = new Vector3(0, 0, 0);
             }
 
             Vector3 gridMin = new Vector3(-500, 0, -500);
@@ -37,7 +37,7 @@ public class GridHandler : MonoBehaviour
 
             material.SetPass(0);
             GL.PushMatrix();
-            GL.MultMatrix(gameObject.transform.localToWorldMatrix);
+            GL.MultMatrix(gridObject.transform.localToWorldMatrix);
             
             //draw background
             GL.Begin(GL.QUADS);
