@@ -38,6 +38,31 @@ public class CameraTests
     }
 
     [Fact]
+    public void ANewFormationSetsTheCameraBackByItsOwnSize()
+    {
+        LoadStill();
+        // The mouse is away from the 3D view (the formation comes from the design tool).
+        Input.mousePosition = new Vector3(960, 50, 0);
+        Host.Step();
+        Host.Load(Host.Formation(3, (qn, fr) => new Vector3(qn * 20, 0, 1)));
+        Assert.Equal(-160f, Camera.position.z);
+    }
+
+    [Fact]
+    public void PinchMeasuresFromWhereTheFingersTouchDown()
+    {
+        LoadStill();
+        var before = Camera.position;
+        Input.touches = new[] { new Touch { position = new Vector2(100, 300), phase = TouchPhase.Began }, new Touch { position = new Vector2(500, 300), phase = TouchPhase.Began } };
+        Host.Step();
+        Input.touches = new[] { new Touch { position = new Vector2(110, 300), phase = TouchPhase.Moved }, new Touch { position = new Vector2(490, 300), phase = TouchPhase.Moved } };
+        Host.Step();
+        Input.touches = new Touch[0];
+        // Fingers closing zoom out: the camera, looking from the front, moves back.
+        Assert.True(Camera.position.z < before.z);
+    }
+
+    [Fact]
     public void WheelZoomsOnlyOverThe3DViewAndCameraStaysAboveGround()
     {
         LoadStill();

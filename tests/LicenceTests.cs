@@ -60,7 +60,7 @@ public class LicenceTests
     }
 
     [Fact]
-    public void EncryptFileThenDecryptFileGivesTheSameBytes()
+    public void EncryptFileThenDecryptFileGivesTheSameBytesAndFailuresReachTheCaller()
     {
         var dir = Directory.CreateTempSubdirectory().FullName;
         var data = Encoding.UTF8.GetBytes("formation 1702 \u00e9\u4e2d");
@@ -69,5 +69,11 @@ public class LicenceTests
         AccoutManager.DecryptFile(Path.Combine(dir, "crypt"), Path.Combine(dir, "back"));
         Assert.NotEqual(data, File.ReadAllBytes(Path.Combine(dir, "crypt")));
         Assert.Equal(data, File.ReadAllBytes(Path.Combine(dir, "back")));
+
+        // Failures reach the caller and leave no file open.
+        Assert.Throws<FileNotFoundException>(() => AccoutManager.EncryptFile(Path.Combine(dir, "missing"), Path.Combine(dir, "crypt2")));
+        Assert.ThrowsAny<System.Security.Cryptography.CryptographicException>(() => AccoutManager.DecryptFile(Path.Combine(dir, "plain"), Path.Combine(dir, "back2")));
+        foreach (var name in new[] { "crypt2", "back2" })
+            File.Open(Path.Combine(dir, name), FileMode.Open, FileAccess.ReadWrite, FileShare.None).Dispose();
     }
 }

@@ -14,6 +14,7 @@ public class PlaybackTests
     {
         Host.Load(Host.Formation(11, At));
         Host.Pause();
+        Input.mousePosition = new Vector3(960, 50, 0); // away from the 3D view: nothing else redraws
         Host.Find<Slider>("PlaybackSlider").value = 0.5f;
         Host.Step();
         Assert.Equal(5, ElrilorPlayer.frame);
@@ -25,6 +26,7 @@ public class PlaybackTests
             // The camera looks from the front (0, 0, 0) after a load: drones are drawn without depth.
             Assert.Equal(new Vector3(p.x, p.z, 0), Host.Sphere(qn).localPosition);
             Assert.Equal(new Color(5 / 255f, 50 * qn / 255f, 200 / 255f, 200 / 255f), Host.Sphere(qn).GetComponent<Renderer>().material.color);
+            Assert.Equal(Host.Sphere(qn).GetComponent<Renderer>().material.color, Host.Sphere(qn).GetComponent<LensFlare>().color);
         }
     }
 
@@ -102,5 +104,13 @@ public class PlaybackTests
         Assert.False(Shows(2));
         Assert.Equal("Max Height 200 MinDist 30", Host.Find<Text>("MinDistText").text);
         Assert.Equal("Horizontal 500\nPortrail 0", Host.Find<Text>("RangeStatusText").text);
+
+        // A cleared field keeps the last distance, on screen and saved.
+        input.text = "";
+        input.onEndEdit.Invoke(input.text);
+        Host.Step();
+        Assert.True(Shows(0) && Shows(1));
+        Assert.Equal(40f, Host.Saved()["Params"]["CollisionDist"].FloatValue);
+        input.text = "40";
     }
 }

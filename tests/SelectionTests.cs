@@ -91,6 +91,9 @@ public class SelectionTests
         var column = Enumerable.Range(0, texture.height).Select(y => texture.GetPixelBilinear(0.5f, (y + 0.5f) / texture.height)).ToList();
         Assert.Contains(Color.magenta, column);
         Assert.DoesNotContain(Color.cyan, column);
+        // Steady speed: no acceleration, not even at the first frame.
+        graph.AxToggle.isOn = true;
+        Assert.Matches(@"^Ax -?0\.00~0\.00$", graph.text.text);
 
         var sprite = graph.image.sprite;
         graph.MinDistToggle.isOn = true;

@@ -42,10 +42,17 @@ public class SettingsTests
     {
         var dropdown = Setup.LanguageSelectDropdown;
         var label = Host.Find<Text>("SystemSetupButton/Label");
+        var gone = new GameObject("Gone").AddComponent<Text>();
+        typeof(SetTextByLanguageType).GetField("key", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic)
+            .SetValue(gone.gameObject.AddComponent<SetTextByLanguageType>(), "CollisionDist");
+        Host.Step();
+        Object.Destroy(gone.gameObject);
+        Host.Step();
         dropdown.value = 1;
         Host.Step();
         Assert.Equal("Chn", LanguageManager.Lang);
         Assert.Equal("系统设置", label.text);
+        Assert.Equal("Collision Distance (cm)", gone.text);
         Assert.StartsWith("最大高度", Host.Find<Text>("MinDistText").text);
         Assert.Equal(1, Host.Saved()["Options"]["LanguageSelect"].IntValue);
 

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -49,6 +50,31 @@ public class StartTests
         var frame = Host.Frame("MainToastShow", "split message");
         Host.Send(new byte[] { 0x00, 0x41, 0x7B }, frame[..3], frame[3..20], frame[20..]);
         Host.StepUntil(() => Host.Player.MainToast.text == "split message");
+    }
+
+    [Fact]
+    public void EachClientKeepsItsConnectionUntilItLeaves()
+    {
+        Host.Step();
+        using var first = new TcpClient("127.0.0.1", 1702);
+        Thread.Sleep(100);
+        using var second = new TcpClient("127.0.0.1", 1702);
+        Thread.Sleep(100);
+        first.GetStream().Write(Host.Frame("MainToastShow", "first one"));
+        Host.StepUntil(() => Host.Player.MainToast.text == "first one");
+        first.GetStream().Write(Host.Frame("MainToastShow", "first two"));
+        Host.StepUntil(() => Host.Player.MainToast.text == "first two");
+        first.Client.Shutdown(SocketShutdown.Send);
+        first.Client.ReceiveTimeout = 3000;
+        Assert.Equal(0, first.Client.Receive(new byte[1]));
+
+        // A sender that dies resets its connection: the others go on.
+        var dying = new TcpClient("127.0.0.1", 1702);
+        dying.GetStream().Write(new byte[] { 0x00 });
+        Thread.Sleep(100);
+        dying.Client.Close(0);
+        second.GetStream().Write(Host.Frame("MainToastShow", "after a reset"));
+        Host.StepUntil(() => Host.Player.MainToast.text == "after a reset");
     }
 
     [Fact]

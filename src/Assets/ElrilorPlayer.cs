@@ -504,6 +504,7 @@ public class ElrilorPlayer : MonoBehaviour
             }
             sphereList[qn].transform.localPosition = pos;
             float a = Mathf.Max(Mathf.Max(dancestep.r[qn,frame] / 255f, dancestep.g[qn,frame] / 255f),dancestep.b[qn,frame] / 255f);
+            materialList[qn].color = new Color(dancestep.r[qn,frame] / 255f, dancestep.g[qn,frame] / 255f, dancestep.b[qn,frame] / 255f, a);
             sphereList[qn].GetComponent<Renderer>().material = materialList[qn];
             sphereList[qn].transform.localScale = new Vector3(BoldSizeSlider.value, BoldSizeSlider.value, BoldSizeSlider.value);
             Light light = sphereList[qn].GetComponent<Light>();
@@ -521,7 +522,6 @@ public class ElrilorPlayer : MonoBehaviour
             LensFlare lf = sphereList[qn].GetComponent<LensFlare>();
             lf.color = materialList[qn].color;
             lf.brightness = BrightnessSlider.value;
-            materialList[qn].color = new Color(dancestep.r[qn,frame] / 255f, dancestep.g[qn,frame] / 255f, dancestep.b[qn,frame] / 255f, a);
             light.range = BoldSizeSlider.value * HaloScaleSlider.value;
 
             gMinX = Mathf.Min(dancestep.x[qn, frame], gMinX);
@@ -655,7 +655,7 @@ public class ElrilorPlayer : MonoBehaviour
         z_max = MaxArray(dancestep.z);
         z_min = MinArray(dancestep.z);
 
-        var maxlen = Mathf.Max(new float[]{gMaxX - gMinX, gMaxY - gMinY, gMaxZ - gMinZ, 2.0f});
+        var maxlen = Mathf.Max(new float[]{x_max - x_min, y_max - y_min, z_max - z_min, 2.0f});
         stage.transform.position = new Vector3(stageInitPos.x + (x_max + x_min) / 2, stageInitPos.y, stageInitPos.z + (y_max + y_min) / 2);
         v = transform.position;
         v.y = z_max / 2;
@@ -779,7 +779,10 @@ public class ElrilorPlayer : MonoBehaviour
     {
         float dist;
         bool[] isCollision=new bool[totals];
-        collisionDist = float.Parse(CollisionDistInputField.text) / 100;
+        if (float.TryParse(CollisionDistInputField.text, out float cm))
+        {
+            collisionDist = cm / 100;
+        }
         for (int i = 0; i < totals - 1; i++)
         {
             for (int j = i + 1; j < totals; j++)

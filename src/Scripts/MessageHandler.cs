@@ -35,6 +35,7 @@ public class MessageHandler : MonoBehaviour {
 
     private static Queue<string> jsonQueue = new Queue<string>();
     private static object jsonLock = new object();
+    private volatile bool decoding = true;
 
     void Awake() {
         instance = this;
@@ -42,6 +43,10 @@ public class MessageHandler : MonoBehaviour {
 
     void Start() {
         new Thread(MessageDecodeThread).Start();
+    }
+
+    void OnDestroy() {
+        decoding = false;
     }
 
     void Update() {
@@ -64,7 +69,7 @@ public class MessageHandler : MonoBehaviour {
     void MessageDecodeThread() {
         Debug.Log("Message begin decode");
 
-        while (true) {
+        while (decoding) {
             if (msgQueue.Count > 0) {
                 lock (msgLock) {
                     string json = MessageParse(msgQueue.Dequeue());

@@ -43,7 +43,13 @@ public class Server : MonoBehaviour {
 
     void AsyncReceive(IAsyncResult ar) {
         Socket client = (Socket)ar.AsyncState;
-        int bytesReceived = client.EndReceive(ar);
+        int bytesReceived;
+        try {
+            bytesReceived = client.EndReceive(ar);
+        } catch (SocketException) {
+            // 对方重置连接, 当作断开
+            bytesReceived = 0;
+        }
 
         // 停止标志收到后也会再收到一次长度为0的buffer
         if (bytesReceived > 0) {
@@ -54,7 +60,9 @@ public class Server : MonoBehaviour {
             }
 
             // 开始一步接受循环，接受一次，再调用
-            tcpClient.Client.BeginReceive(recvBuf, 0, recvBuf.Length, SocketFlags.None, AsyncReceive, tcpClient.Client);
+            client.BeginReceive(recvBuf, 0, recvBuf.Length, SocketFlags.None, AsyncReceive, client);
+        } else {
+            client.Close();
         }
     }
 }

@@ -256,8 +256,10 @@ public class SystemSetupHandler : MonoBehaviour {
 
         //InputfieldChanged event
         CollisionDistInputField.onEndEdit.AddListener((string b) => {
-            iniFile["Params"]["CollisionDist"].FloatValue = float.Parse(CollisionDistInputField.text);
-            IniFileHandler.SaveIniFile();
+            if (float.TryParse(CollisionDistInputField.text, out float dist)) {
+                iniFile["Params"]["CollisionDist"].FloatValue = dist;
+                IniFileHandler.SaveIniFile();
+            }
         });
 
         //Dropdown event

@@ -261,6 +261,12 @@ public class CameraHandler : MonoBehaviour
 
         if (Input.touchCount == 2)
         {
+            //新的两指手势: 记下起始位置
+            if (Input.GetTouch(0).phase == TouchPhase.Began || Input.GetTouch(1).phase == TouchPhase.Began)
+            {
+                oldPosition1 = Input.GetTouch(0).position;
+                oldPosition2 = Input.GetTouch(1).position;
+            }
             if (Input.GetTouch(0).phase == TouchPhase.Moved || Input.GetTouch(1).phase == TouchPhase.Moved)
             {
                 Vector3 newPosition1 = Input.GetTouch(0).position;

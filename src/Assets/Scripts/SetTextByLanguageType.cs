@@ -20,6 +20,13 @@ public class SetTextByLanguageType : MonoBehaviour {
         }
     }
 
+    void OnDestroy() {
+        if (!string.IsNullOrEmpty(key)) {
+            //取消订阅
+            LanguageManager.Instance.ChangeLanguageEvent -= GetLanguageText;
+        }
+    }
+
     private void GetLanguageText() {
         LanguageManager.Instance.SetText(text, key);
     }

@@ -276,15 +276,15 @@ public class AccoutManager : MonoBehaviour
             byte[] key = UE.GetBytes(password);
 
             string cryptFile = outputFile;
-            FileStream fsCrypt = new FileStream(cryptFile, FileMode.Create);
+            using FileStream fsCrypt = new FileStream(cryptFile, FileMode.Create);
 
             RijndaelManaged RMCrypto = new RijndaelManaged();
 
-            CryptoStream cs = new CryptoStream(fsCrypt,
+            using CryptoStream cs = new CryptoStream(fsCrypt,
                RMCrypto.CreateEncryptor(key, key),
                CryptoStreamMode.Write);
 
-            FileStream fsIn = new FileStream(inputFile, FileMode.Open);
+            using FileStream fsIn = new FileStream(inputFile, FileMode.Open);
 
             int data;
             while ((data = fsIn.ReadByte()) != -1)
@@ -296,7 +296,7 @@ public class AccoutManager : MonoBehaviour
         }
         catch
         {
-
+            throw;
         }
     }
 
@@ -310,15 +310,15 @@ public class AccoutManager : MonoBehaviour
             UnicodeEncoding UE = new UnicodeEncoding();
             byte[] key = UE.GetBytes(password);
 
-            FileStream fsCrypt = new FileStream(inputFile, FileMode.Open);
+            using FileStream fsCrypt = new FileStream(inputFile, FileMode.Open);
 
             RijndaelManaged RMCrypto = new RijndaelManaged();
 
-            CryptoStream cs = new CryptoStream(fsCrypt,
+            using CryptoStream cs = new CryptoStream(fsCrypt,
                RMCrypto.CreateDecryptor(key, key),
                CryptoStreamMode.Read);
 
-            FileStream fsOut = new FileStream(outputFile, FileMode.Create);
+            using FileStream fsOut = new FileStream(outputFile, FileMode.Create);
 
             int data;
             while ((data = cs.ReadByte()) != -1)
@@ -330,7 +330,7 @@ public class AccoutManager : MonoBehaviour
         }
         catch
         {
-
+            throw;
         }
 
     }

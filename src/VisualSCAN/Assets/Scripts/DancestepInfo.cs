@@ -265,7 +265,7 @@ public class DancestepInfo : MonoBehaviour
                     for (int fr = 1; fr < ElrilorPlayer.points; fr++)
                     {
                         vx[qn, fr] = (ElrilorPlayer.dancestep.x[qn, fr] - ElrilorPlayer.dancestep.x[qn, fr - 1]) / deltaTime;
-                        ax[qn, fr] = (vx[qn, fr] - vx[qn, fr - 1]) / deltaTime;
+                        ax[qn, fr] = fr == 1 ? 0 : (vx[qn, fr] - vx[qn, fr - 1]) / deltaTime;
                     }
                 });
                 double elapseAX = (System.DateTime.Now - startTimeAX).TotalSeconds;
@@ -282,7 +282,7 @@ public class DancestepInfo : MonoBehaviour
                     for (int fr = 1; fr < ElrilorPlayer.points; fr++)
                     {
                         vy[qn, fr] = (ElrilorPlayer.dancestep.y[qn, fr] - ElrilorPlayer.dancestep.y[qn, fr - 1]) / deltaTime;
-                        ay[qn, fr] = (vy[qn, fr] - vy[qn, fr - 1]) / deltaTime;
+                        ay[qn, fr] = fr == 1 ? 0 : (vy[qn, fr] - vy[qn, fr - 1]) / deltaTime;
                     }
                 });
                 double elapseAY = (System.DateTime.Now - startTimeAY).TotalSeconds;
@@ -299,7 +299,7 @@ public class DancestepInfo : MonoBehaviour
                     for (int fr = 1; fr < ElrilorPlayer.points; fr++)
                     {
                         vz[qn, fr] = (ElrilorPlayer.dancestep.z[qn, fr] - ElrilorPlayer.dancestep.z[qn, fr - 1]) / deltaTime;
-                        az[qn, fr] = (vz[qn, fr] - vz[qn, fr - 1]) / deltaTime;
+                        az[qn, fr] = fr == 1 ? 0 : (vz[qn, fr] - vz[qn, fr - 1]) / deltaTime;
                     }
                 });
                 double elapseAZ = (System.DateTime.Now - startTimeAZ).TotalSeconds;
@@ -347,6 +347,8 @@ public class DancestepInfo : MonoBehaviour
                 text.text = "z:" + min.ToString("0.00") + "-" + max.ToString("0.00");
                 break;
         }
+        //數值不變時給出非零範圍,避免除以零
+        if (max == min) max = min + Mathf.Max(Mathf.Abs(min), 1f);
         string[] _selectedSphere = ElrilorPlayer.sphereList.Where(go => go.GetComponent<Toggle>().isOn).Select(go => "Sphere" + go.name).ToArray();
         if (graphType != GRAPH_TYPE.MIN_DIST)
         {//目前複數被選取 
@@ -365,7 +367,7 @@ public class DancestepInfo : MonoBehaviour
                                 DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
                                 (int)((vxy[qn, fr - 1] - min) / (max - min) * height),
                                 (int)(fr / (float)ElrilorPlayer.points * width),
-                                (int)(vxy[qn, fr] / (max - min) * height), colors, color);
+                                (int)((vxy[qn, fr] - min) / (max - min) * height), colors, color);
                                 break;
                             case GRAPH_TYPE.VZ:
                                 DrawLine((int)((fr - 1) / (float)ElrilorPlayer.points * width),
