@@ -29,7 +29,7 @@ public static class Program
             int c = Console.In.Read();
             if (c < 0)
                 return;
-            Enum.TryParse(char.ToUpperInvariant((char)c).ToString(), out ConsoleKey key);
+            Enum.TryParse(char.IsDigit((char)c) ? "D" + (char)c : char.ToUpperInvariant((char)c).ToString(), out ConsoleKey key);
             typed.Enqueue(new ConsoleKeyInfo((char)c, c == 27 ? ConsoleKey.Escape : key, false, false, false));
         }
     }
@@ -39,10 +39,23 @@ public static class Program
     {
         Input.SetKey(pressed, false);
         Input.SetKey(KeyCode.LeftControl, false);
-        if (typed.TryDequeue(out var key) && Enum.TryParse(key.Key.ToString(), out pressed))
+        if (typed.TryDequeue(out var key) && Enum.TryParse(KeyName(key.Key), out pressed))
         {
             Input.SetKey(KeyCode.LeftControl, key.Modifiers.HasFlag(ConsoleModifiers.Control));
             Input.SetKey(pressed, true);
         }
     }
+
+    // Unity's name for a console key where the two differ.
+    static string KeyName(ConsoleKey key) => key switch
+    {
+        >= ConsoleKey.D0 and <= ConsoleKey.D9 => "Alpha" + (key - ConsoleKey.D0),
+        >= ConsoleKey.NumPad0 and <= ConsoleKey.NumPad9 => "Keypad" + (key - ConsoleKey.NumPad0),
+        ConsoleKey.Enter => "Return",
+        ConsoleKey.OemMinus => "Minus",
+        ConsoleKey.OemPlus => "Equals",
+        ConsoleKey.Add => "KeypadPlus",
+        ConsoleKey.Subtract => "KeypadMinus",
+        _ => key.ToString(),
+    };
 }

@@ -78,18 +78,21 @@ public class StartTests
     }
 
     [Fact]
-    public void EscapeEndsTheProcess()
+    public void PipedDigitPressesNoKeyAndEscapeEndsTheProcess()
     {
         var start = new System.Diagnostics.ProcessStartInfo("dotnet", Path.Combine(System.AppContext.BaseDirectory, "Elrilor.Example.dll"))
         {
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
-        start.Environment["XDG_DATA_HOME"] = Directory.CreateTempSubdirectory().FullName;
+        var data = Directory.CreateTempSubdirectory().FullName;
+        start.Environment["XDG_DATA_HOME"] = data;
         using var process = System.Diagnostics.Process.Start(start);
         while (process.StandardOutput.ReadLine() is string line && line != "Message begin decode") { }
-        process.StandardInput.Write('\u001b');
+        process.StandardInput.Write("6\u001b");
         process.StandardInput.Flush();
         Assert.True(process.WaitForExit(10000));
+        // '6' is not G (key code 6): the grid stays on.
+        Assert.True(SharpConfig.Configuration.LoadFromBinaryFile(Path.Combine(data, "Elrilor", "tmp.cfg"))["Options"]["Grid"].BoolValue);
     }
 }
